@@ -1,0 +1,17 @@
+using System;
+
+namespace LogViewLib
+{
+    [Serializable]
+    public class PathDefinition
+    {
+        public string Name;
+        public FlagDefinitionList Checkpoints;
+
+        public PathDefinition()
+        {
+            Name = "(new)";
+            Checkpoints = new FlagDefinitionList();
+        }
+    }
+}
