@@ -8,7 +8,7 @@ namespace LogViewLib
     /// <summary>
     /// Log Format: W3 Standard IIS 4/5/6 Common Log File Format
     /// </summary>
-    public enum LogFileFormat { IIS, LogFile, None, CSV, Database, Apache, IIS7, AWStats, Custom };
+    public enum LogFileFormat { IIS, LogFile, None, CSV, Database, Apache, IIS7, AWStats, Custom, W3C, IISAdvanced };
 
     /// <summary>
     /// Time Frame: Daily, Weekly or Monthly Log Files

@@ -10,8 +10,6 @@ using LogViewLib;
 
 namespace LogViewPro
 {
-	public delegate void SessionViewEventDelegate(object sender, SessionClickEventArgs e);
-
     /// <summary>
     /// Draws a session's items into an offscreen bitmap in graph coordinates, scrolled by x0/y0 and
     /// copied to panelContent on paint. Set Items and call Recalculate to lay them out.

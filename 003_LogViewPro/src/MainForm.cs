@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using LogViewLib;
+
+namespace LogViewPro
+{
+	/// <summary>
+	/// The main window: the sessions of the loaded log file.
+	/// </summary>
+	public class MainForm : System.Windows.Forms.Form
+	{
+		AnalyzerSettings settings;
+		Sessions sessions;
+		long[] fieldDefPositions;
+		long[] dateDefPositions;
+		string logFilename;
+		Dictionary<int, List<IPRange>> ipIndex;
+
+		private System.Windows.Forms.MenuStrip menuStrip1;
+		private System.Windows.Forms.ToolStripMenuItem menuFile;
+		private System.Windows.Forms.ToolStripMenuItem menuOpenLogfile;
+		private System.Windows.Forms.ToolStripMenuItem menuExit;
+		private System.Windows.Forms.ListView listSessions;
+		private System.Windows.Forms.ColumnHeader columnStart;
+		private System.Windows.Forms.ColumnHeader columnHost;
+		private System.Windows.Forms.ColumnHeader columnCountry;
+		private System.Windows.Forms.ColumnHeader columnPages;
+		private System.Windows.Forms.ColumnHeader columnHits;
+		private System.Windows.Forms.StatusStrip statusStrip1;
+		private System.Windows.Forms.ToolStripStatusLabel statusLabel;
+		private System.ComponentModel.Container components = null;
+
+		public MainForm()
+		{
+			//
+			// Required for Windows Form Designer support
+			//
+			InitializeComponent();
+			settings = new AnalyzerSettings();
+			settings.SetDefaultValues();
+		}
+
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
+		protected override void Dispose( bool disposing )
+		{
+			if( disposing )
+			{
+				if (components != null) 
+				{
+					components.Dispose();
+				}
+			}
+			base.Dispose( disposing );
+		}
+
+		#region Windows Form Designer generated code
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.menuStrip1 = new System.Windows.Forms.MenuStrip();
+			this.menuFile = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuOpenLogfile = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuExit = new System.Windows.Forms.ToolStripMenuItem();
+			this.listSessions = new System.Windows.Forms.ListView();
+			this.columnStart = new System.Windows.Forms.ColumnHeader();
+			this.columnHost = new System.Windows.Forms.ColumnHeader();
+			this.columnCountry = new System.Windows.Forms.ColumnHeader();
+			this.columnPages = new System.Windows.Forms.ColumnHeader();
+			this.columnHits = new System.Windows.Forms.ColumnHeader();
+			this.statusStrip1 = new System.Windows.Forms.StatusStrip();
+			this.statusLabel = new System.Windows.Forms.ToolStripStatusLabel();
+			this.menuStrip1.SuspendLayout();
+			this.statusStrip1.SuspendLayout();
+			this.SuspendLayout();
+			// 
+			// menuStrip1
+			// 
+			this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile });
+			this.menuStrip1.Location = new System.Drawing.Point(0, 0);
+			this.menuStrip1.Name = "menuStrip1";
+			this.menuStrip1.Size = new System.Drawing.Size(1008, 24);
+			this.menuStrip1.TabIndex = 0;
+			// 
+			// menuFile
+			// 
+			this.menuFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuOpenLogfile, this.menuExit });
+			this.menuFile.Name = "menuFile";
+			this.menuFile.Text = "&File";
+			// 
+			// menuOpenLogfile
+			// 
+			this.menuOpenLogfile.Name = "menuOpenLogfile";
+			this.menuOpenLogfile.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.O;
+			this.menuOpenLogfile.Text = "&Open Logfile...";
+			this.menuOpenLogfile.Click += new System.EventHandler(this.menuOpenLogfile_Click);
+			// 
+			// menuExit
+			// 
+			this.menuExit.Name = "menuExit";
+			this.menuExit.Text = "E&xit";
+			this.menuExit.Click += new System.EventHandler(this.menuExit_Click);
+			// 
+			// listSessions
+			// 
+			this.listSessions.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { this.columnStart, this.columnHost, this.columnCountry, this.columnPages, this.columnHits });
+			this.listSessions.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.listSessions.FullRowSelect = true;
+			this.listSessions.HideSelection = false;
+			this.listSessions.MultiSelect = false;
+			this.listSessions.Name = "listSessions";
+			this.listSessions.TabIndex = 1;
+			this.listSessions.View = System.Windows.Forms.View.Details;
+			// 
+			// columnStart
+			// 
+			this.columnStart.Text = "Start";
+			this.columnStart.Width = 130;
+			// 
+			// columnHost
+			// 
+			this.columnHost.Text = "IP Address / Host";
+			this.columnHost.Width = 140;
+			// 
+			// columnCountry
+			// 
+			this.columnCountry.Text = "Country";
+			this.columnCountry.Width = 60;
+			// 
+			// columnPages
+			// 
+			this.columnPages.Text = "Pages";
+			this.columnPages.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
+			this.columnPages.Width = 50;
+			// 
+			// columnHits
+			// 
+			this.columnHits.Text = "Hits";
+			this.columnHits.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
+			this.columnHits.Width = 50;
+			// 
+			// statusStrip1
+			// 
+			this.statusStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.statusLabel });
+			this.statusStrip1.Name = "statusStrip1";
+			this.statusStrip1.TabIndex = 2;
+			// 
+			// statusLabel
+			// 
+			this.statusLabel.Name = "statusLabel";
+			this.statusLabel.Spring = true;
+			this.statusLabel.Text = "Ready";
+			this.statusLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+			// 
+			// MainForm
+			// 
+			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.ClientSize = new System.Drawing.Size(1008, 681);
+			this.Controls.Add(this.listSessions);
+			this.Controls.Add(this.statusStrip1);
+			this.Controls.Add(this.menuStrip1);
+			this.MainMenuStrip = this.menuStrip1;
+			this.Name = "MainForm";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+			this.Text = "LogViewPro";
+			this.menuStrip1.ResumeLayout(false);
+			this.menuStrip1.PerformLayout();
+			this.statusStrip1.ResumeLayout(false);
+			this.statusStrip1.PerformLayout();
+			this.ResumeLayout(false);
+			this.PerformLayout();
+		}
+		#endregion
+
+		private void menuOpenLogfile_Click(object sender, System.EventArgs e)
+		{
+			OpenFileDialog dialog = new OpenFileDialog();
+			dialog.Filter = "Logfiles (*.log)|*.log|All files (*.*)|*.*";
+			if (dialog.ShowDialog(this) == DialogResult.OK)
+			{
+				OpenLogfile(dialog.FileName);
+			}
+		}
+
+		/// <summary>
+		/// Loads a log file through LoadForm; a failed or cancelled load keeps the sessions shown.
+		/// </summary>
+		internal void OpenLogfile(string filename)
+		{
+			LoadForm form = new LoadForm();
+			form.Filename = filename;
+			form.Settings = settings;
+			form.IPIndex = ipIndex;
+			form.ShowDialog(this);
+			if (form.LoadedSessions != null)
+			{
+				sessions = form.LoadedSessions;
+				fieldDefPositions = form.FieldDefPositions;
+				dateDefPositions = form.DateDefPositions;
+				logFilename = filename;
+				FillSessionList();
+			}
+		}
+
+		void FillSessionList()
+		{
+			listSessions.BeginUpdate();
+			listSessions.Items.Clear();
+			foreach (SessionInfo si in sessions)
+			{
+				ListViewItem item = new ListViewItem(new string[] { si.StartTime.ToString("yyyy-MM-dd HH:mm:ss"), si.HostName, si.Country, si.Pages.ToString(), si.Hits.ToString() });
+				item.Tag = si;
+				listSessions.Items.Add(item);
+			}
+			listSessions.EndUpdate();
+			statusLabel.Text = sessions.Count.ToString() + " sessions";
+		}
+
+		private void menuExit_Click(object sender, System.EventArgs e)
+		{
+			Close();
+		}
+	}
+}
