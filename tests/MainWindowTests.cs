@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Linq;
 using LogViewLib;
 using Xunit;
 
@@ -21,6 +23,25 @@ namespace LogViewPro.Tests
             Assert.Equal(3, first.Hits);
             Assert.Equal(1, form.LoadedSessions[1].Hits);
             Assert.Single(form.FieldDefPositions);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ReplayGivesOnlyTheSessionsOwnRequestsInOrder(bool savePositions)
+        {
+            AnalyzerSettings settings = TestLogs.Settings();
+            settings.SavePositions = savePositions;
+            string filename = TestLogs.Write(TestLogs.IISLog);
+            LogFileAnalyzer analyzer = new LogFileAnalyzer(settings);
+            analyzer.Open(filename);
+            while (!analyzer.Eof) analyzer.Read();
+            analyzer.Close();
+
+            ArrayList items = MainForm.ReplaySession(settings, null, filename, analyzer.GetSessions()[0], analyzer.GetFieldDefPositions(), analyzer.GetDateDefPositions());
+
+            Assert.Equal(new[] { TestLogs.IISLog[3], TestLogs.IISLog[4], TestLogs.IISLog[6] },
+                items.ToArray().Select(item => ((SessionViewItem)item).Request.OriginalLine));
         }
     }
 }

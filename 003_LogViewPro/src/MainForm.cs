@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -23,6 +24,10 @@ namespace LogViewPro
 		private System.Windows.Forms.ToolStripMenuItem menuFile;
 		private System.Windows.Forms.ToolStripMenuItem menuOpenLogfile;
 		private System.Windows.Forms.ToolStripMenuItem menuExit;
+		private System.Windows.Forms.ToolStripMenuItem menuEdit;
+		private System.Windows.Forms.ToolStripMenuItem menuCopy;
+		private System.Windows.Forms.SplitContainer splitContainer1;
+		private LogViewPro.SessionViewControl sessionView;
 		private System.Windows.Forms.ListView listSessions;
 		private System.Windows.Forms.ColumnHeader columnStart;
 		private System.Windows.Forms.ColumnHeader columnHost;
@@ -69,6 +74,10 @@ namespace LogViewPro
 			this.menuFile = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuOpenLogfile = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuExit = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuEdit = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuCopy = new System.Windows.Forms.ToolStripMenuItem();
+			this.splitContainer1 = new System.Windows.Forms.SplitContainer();
+			this.sessionView = new LogViewPro.SessionViewControl();
 			this.listSessions = new System.Windows.Forms.ListView();
 			this.columnStart = new System.Windows.Forms.ColumnHeader();
 			this.columnHost = new System.Windows.Forms.ColumnHeader();
@@ -78,12 +87,15 @@ namespace LogViewPro
 			this.statusStrip1 = new System.Windows.Forms.StatusStrip();
 			this.statusLabel = new System.Windows.Forms.ToolStripStatusLabel();
 			this.menuStrip1.SuspendLayout();
+			this.splitContainer1.Panel1.SuspendLayout();
+			this.splitContainer1.Panel2.SuspendLayout();
+			this.splitContainer1.SuspendLayout();
 			this.statusStrip1.SuspendLayout();
 			this.SuspendLayout();
 			// 
 			// menuStrip1
 			// 
-			this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile });
+			this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile, this.menuEdit });
 			this.menuStrip1.Location = new System.Drawing.Point(0, 0);
 			this.menuStrip1.Name = "menuStrip1";
 			this.menuStrip1.Size = new System.Drawing.Size(1008, 24);
@@ -108,6 +120,36 @@ namespace LogViewPro
 			this.menuExit.Text = "E&xit";
 			this.menuExit.Click += new System.EventHandler(this.menuExit_Click);
 			// 
+			// menuEdit
+			// 
+			this.menuEdit.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuCopy });
+			this.menuEdit.Name = "menuEdit";
+			this.menuEdit.Text = "&Edit";
+			// 
+			// menuCopy
+			// 
+			this.menuCopy.Name = "menuCopy";
+			this.menuCopy.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.C;
+			this.menuCopy.Text = "&Copy";
+			this.menuCopy.Click += new System.EventHandler(this.menuCopy_Click);
+			// 
+			// splitContainer1
+			// 
+			this.splitContainer1.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.splitContainer1.Name = "splitContainer1";
+			this.splitContainer1.Panel1.Controls.Add(this.listSessions);
+			this.splitContainer1.Panel2.Controls.Add(this.sessionView);
+			this.splitContainer1.Size = new System.Drawing.Size(1008, 635);
+			this.splitContainer1.SplitterDistance = 440;
+			this.splitContainer1.TabIndex = 1;
+			// 
+			// sessionView
+			// 
+			this.sessionView.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.sessionView.Name = "sessionView";
+			this.sessionView.TabIndex = 0;
+			this.sessionView.ItemClick += new LogViewPro.SessionViewEventDelegate(this.sessionView_ItemClick);
+			// 
 			// listSessions
 			// 
 			this.listSessions.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { this.columnStart, this.columnHost, this.columnCountry, this.columnPages, this.columnHits });
@@ -118,6 +160,7 @@ namespace LogViewPro
 			this.listSessions.Name = "listSessions";
 			this.listSessions.TabIndex = 1;
 			this.listSessions.View = System.Windows.Forms.View.Details;
+			this.listSessions.SelectedIndexChanged += new System.EventHandler(this.listSessions_SelectedIndexChanged);
 			// 
 			// columnStart
 			// 
@@ -164,7 +207,7 @@ namespace LogViewPro
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.ClientSize = new System.Drawing.Size(1008, 681);
-			this.Controls.Add(this.listSessions);
+			this.Controls.Add(this.splitContainer1);
 			this.Controls.Add(this.statusStrip1);
 			this.Controls.Add(this.menuStrip1);
 			this.MainMenuStrip = this.menuStrip1;
@@ -172,6 +215,9 @@ namespace LogViewPro
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "LogViewPro";
 			this.menuStrip1.ResumeLayout(false);
+			this.splitContainer1.Panel1.ResumeLayout(false);
+			this.splitContainer1.Panel2.ResumeLayout(false);
+			this.splitContainer1.ResumeLayout(false);
 			this.menuStrip1.PerformLayout();
 			this.statusStrip1.ResumeLayout(false);
 			this.statusStrip1.PerformLayout();
@@ -206,6 +252,7 @@ namespace LogViewPro
 				fieldDefPositions = form.FieldDefPositions;
 				dateDefPositions = form.DateDefPositions;
 				logFilename = filename;
+				sessionView.Clear();
 				FillSessionList();
 			}
 		}
@@ -222,6 +269,55 @@ namespace LogViewPro
 			}
 			listSessions.EndUpdate();
 			statusLabel.Text = sessions.Count.ToString() + " sessions";
+		}
+
+		private void listSessions_SelectedIndexChanged(object sender, System.EventArgs e)
+		{
+			if (listSessions.SelectedItems.Count == 1)
+			{
+				ShowSession((SessionInfo)listSessions.SelectedItems[0].Tag);
+			}
+		}
+
+		void ShowSession(SessionInfo si)
+		{
+			sessionView.Items = ReplaySession(settings, ipIndex, logFilename, si, fieldDefPositions, dateDefPositions);
+			sessionView.Session = si;
+			sessionView.SessionText = si.HostName + "  " + si.StartTime.ToString("yyyy-MM-dd HH:mm:ss") + "  " + si.Pages.ToString() + " pages, " + si.Hits.ToString() + " hits";
+			sessionView.SessionCountry = si.Country;
+			sessionView.DisplayReferer = settings.DisplayReferer;
+			sessionView.Recalculate();
+		}
+
+		/// <summary>
+		/// Reads a session's requests again from the log file, in the monitor mode of LogFileAnalyzer.
+		/// </summary>
+		internal static ArrayList ReplaySession(AnalyzerSettings settings, Dictionary<int, List<IPRange>> ipIndex, string filename, SessionInfo session, long[] fieldDefPositions, long[] dateDefPositions)
+		{
+			LogFileAnalyzer analyzer = new LogFileAnalyzer(settings);
+			analyzer.IPIndex = ipIndex;
+			analyzer.OpenMonitor(filename, session, fieldDefPositions, dateDefPositions);
+			ArrayList items = new ArrayList();
+			while (!analyzer.Eof && analyzer.LastPos < session.EndPos)
+			{
+				analyzer.MonitorRead();
+				if (analyzer.CurrentRequest != null)
+				{
+					items.Add(new SessionViewItem(analyzer.CurrentRequest));
+				}
+			}
+			analyzer.Close();
+			return items;
+		}
+
+		private void sessionView_ItemClick(object sender, SessionClickEventArgs e)
+		{
+			statusLabel.Text = e.Item.Request.OriginalLine;
+		}
+
+		private void menuCopy_Click(object sender, System.EventArgs e)
+		{
+			Clipboard.SetImage(sessionView.CopyGraph(true));
 		}
 
 		private void menuExit_Click(object sender, System.EventArgs e)
