@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Reflection;
 using LogViewLib;
 using Xunit;
 
@@ -42,6 +43,32 @@ namespace LogViewPro.Tests
 
             Assert.Equal(new[] { TestLogs.IISLog[3], TestLogs.IISLog[4], TestLogs.IISLog[6] },
                 items.ToArray().Select(item => ((SessionViewItem)item).Request.OriginalLine));
+        }
+
+        [Fact]
+        public void IPRangeAndCountriesLeaveOnlyMatchingSessionsActiveAndCharted()
+        {
+            Sessions sessions = TestLogs.Analyze(TestLogs.Settings(), TestLogs.IISFields,
+                "2026-08-01 10:00:00 10.1.2.3 GET /index.aspx - 200 1000 15 Mozilla/5.0 -",
+                "2026-08-01 10:00:10 10.1.2.4 GET /index.aspx - 200 1000 15 Mozilla/5.0 -",
+                "2026-08-01 10:00:20 10.1.3.4 GET /index.aspx - 200 1000 15 Mozilla/5.0 -");
+            sessions[0].Country = "DE";
+            sessions[1].Country = "US";
+            sessions[2].Country = "DE";
+            FilterDefinition filter = new FilterDefinition(0, 0, 0);
+            filter.IPAddressFrom = AddrConv.StringToUInt("10.1.2.0");
+            filter.IPAddressTo = AddrConv.StringToUInt("10.1.2.255");
+            filter.Countries = new[] { "DE" };
+            ApplicationSettings applicationSettings = new ApplicationSettings();
+            applicationSettings.SetDefaultValues();
+
+            MainForm.ActivateSessions(sessions, filter, applicationSettings);
+            DailyStatsControl chart = new DailyStatsControl();
+            chart.LoadStatistics(sessions);
+
+            Assert.Equal(new[] { true, false, false }, sessions.Cast<SessionInfo>().Select(si => si.Active));
+            double[] perMinute = (double[])typeof(DailyStatsControl).GetField("sessions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chart);
+            Assert.Equal(1, perMinute[600]);
         }
     }
 }

@@ -19,6 +19,9 @@ namespace LogViewPro
 		long[] dateDefPositions;
 		string logFilename;
 		Dictionary<int, List<IPRange>> ipIndex;
+		FilterDefinition filter;
+		ApplicationSettings applicationSettings;
+		DisplayMode displayMode = DisplayMode.ShowGraph;
 
 		private System.Windows.Forms.MenuStrip menuStrip1;
 		private System.Windows.Forms.ToolStripMenuItem menuFile;
@@ -28,6 +31,13 @@ namespace LogViewPro
 		private System.Windows.Forms.ToolStripMenuItem menuCopy;
 		private System.Windows.Forms.SplitContainer splitContainer1;
 		private LogViewPro.SessionViewControl sessionView;
+		private LogViewPro.DailyStatsControl dailyStats;
+		private System.Windows.Forms.ToolStripMenuItem menuView;
+		private System.Windows.Forms.ToolStripMenuItem menuViewSession;
+		private System.Windows.Forms.ToolStripMenuItem menuViewDailyStats;
+		private System.Windows.Forms.ToolStripMenuItem menuFilter;
+		private System.Windows.Forms.ToolStripMenuItem menuFilterIPRange;
+		private System.Windows.Forms.ToolStripMenuItem menuFilterCountries;
 		private System.Windows.Forms.ListView listSessions;
 		private System.Windows.Forms.ColumnHeader columnStart;
 		private System.Windows.Forms.ColumnHeader columnHost;
@@ -46,6 +56,8 @@ namespace LogViewPro
 			InitializeComponent();
 			settings = new AnalyzerSettings();
 			settings.SetDefaultValues();
+			applicationSettings = new ApplicationSettings();
+			applicationSettings.SetDefaultValues();
 		}
 
 		/// <summary>
@@ -78,6 +90,13 @@ namespace LogViewPro
 			this.menuCopy = new System.Windows.Forms.ToolStripMenuItem();
 			this.splitContainer1 = new System.Windows.Forms.SplitContainer();
 			this.sessionView = new LogViewPro.SessionViewControl();
+			this.dailyStats = new LogViewPro.DailyStatsControl();
+			this.menuView = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuViewSession = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuViewDailyStats = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuFilter = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuFilterIPRange = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuFilterCountries = new System.Windows.Forms.ToolStripMenuItem();
 			this.listSessions = new System.Windows.Forms.ListView();
 			this.columnStart = new System.Windows.Forms.ColumnHeader();
 			this.columnHost = new System.Windows.Forms.ColumnHeader();
@@ -95,7 +114,7 @@ namespace LogViewPro
 			// 
 			// menuStrip1
 			// 
-			this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile, this.menuEdit });
+			this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile, this.menuEdit, this.menuView, this.menuFilter });
 			this.menuStrip1.Location = new System.Drawing.Point(0, 0);
 			this.menuStrip1.Name = "menuStrip1";
 			this.menuStrip1.Size = new System.Drawing.Size(1008, 24);
@@ -133,12 +152,52 @@ namespace LogViewPro
 			this.menuCopy.Text = "&Copy";
 			this.menuCopy.Click += new System.EventHandler(this.menuCopy_Click);
 			// 
+			// menuView
+			// 
+			this.menuView.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuViewSession, this.menuViewDailyStats });
+			this.menuView.Name = "menuView";
+			this.menuView.Text = "&View";
+			// 
+			// menuViewSession
+			// 
+			this.menuViewSession.Checked = true;
+			this.menuViewSession.Name = "menuViewSession";
+			this.menuViewSession.Text = "&Session";
+			this.menuViewSession.Click += new System.EventHandler(this.menuViewSession_Click);
+			// 
+			// menuViewDailyStats
+			// 
+			this.menuViewDailyStats.Name = "menuViewDailyStats";
+			this.menuViewDailyStats.Text = "&Daily Statistics";
+			this.menuViewDailyStats.Click += new System.EventHandler(this.menuViewDailyStats_Click);
+			// 
+			// menuFilter
+			// 
+			this.menuFilter.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFilterIPRange, this.menuFilterCountries });
+			this.menuFilter.Name = "menuFilter";
+			this.menuFilter.Text = "F&ilter";
+			// 
+			// menuFilterIPRange
+			// 
+			this.menuFilterIPRange.Enabled = false;
+			this.menuFilterIPRange.Name = "menuFilterIPRange";
+			this.menuFilterIPRange.Text = "&IP Range...";
+			this.menuFilterIPRange.Click += new System.EventHandler(this.menuFilterIPRange_Click);
+			// 
+			// menuFilterCountries
+			// 
+			this.menuFilterCountries.Enabled = false;
+			this.menuFilterCountries.Name = "menuFilterCountries";
+			this.menuFilterCountries.Text = "&Countries...";
+			this.menuFilterCountries.Click += new System.EventHandler(this.menuFilterCountries_Click);
+			// 
 			// splitContainer1
 			// 
 			this.splitContainer1.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.splitContainer1.Name = "splitContainer1";
 			this.splitContainer1.Panel1.Controls.Add(this.listSessions);
 			this.splitContainer1.Panel2.Controls.Add(this.sessionView);
+			this.splitContainer1.Panel2.Controls.Add(this.dailyStats);
 			this.splitContainer1.Size = new System.Drawing.Size(1008, 635);
 			this.splitContainer1.SplitterDistance = 440;
 			this.splitContainer1.TabIndex = 1;
@@ -149,6 +208,13 @@ namespace LogViewPro
 			this.sessionView.Name = "sessionView";
 			this.sessionView.TabIndex = 0;
 			this.sessionView.ItemClick += new LogViewPro.SessionViewEventDelegate(this.sessionView_ItemClick);
+			// 
+			// dailyStats
+			// 
+			this.dailyStats.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.dailyStats.Name = "dailyStats";
+			this.dailyStats.TabIndex = 1;
+			this.dailyStats.Visible = false;
 			// 
 			// listSessions
 			// 
@@ -253,22 +319,50 @@ namespace LogViewPro
 				dateDefPositions = form.DateDefPositions;
 				logFilename = filename;
 				sessionView.Clear();
-				FillSessionList();
+				filter = new FilterDefinition(settings.FlagDefinitions.Count, settings.IDDefinitions.Count, settings.PathDefinitions.Count);
+				menuFilterIPRange.Enabled = true;
+				menuFilterCountries.Enabled = true;
+				ApplyFilter();
+			}
+		}
+
+		/// <summary>
+		/// Marks the sessions that pass the current filter active, then lists them and charts them.
+		/// </summary>
+		void ApplyFilter()
+		{
+			ActivateSessions(sessions, filter, applicationSettings);
+			dailyStats.LoadStatistics(sessions);
+			dailyStats.RePaint();
+			FillSessionList();
+		}
+
+		internal static void ActivateSessions(Sessions sessions, FilterDefinition filter, ApplicationSettings applicationSettings)
+		{
+			foreach (SessionInfo si in sessions)
+			{
+				si.Active = filter.Matches(si, applicationSettings.KnownBots, applicationSettings.Networks);
 			}
 		}
 
 		void FillSessionList()
 		{
+			int count = 0;
 			listSessions.BeginUpdate();
 			listSessions.Items.Clear();
 			foreach (SessionInfo si in sessions)
 			{
+				if (!si.Active)
+				{
+					continue;
+				}
+				count++;
 				ListViewItem item = new ListViewItem(new string[] { si.StartTime.ToString("yyyy-MM-dd HH:mm:ss"), si.HostName, si.Country, si.Pages.ToString(), si.Hits.ToString() });
 				item.Tag = si;
 				listSessions.Items.Add(item);
 			}
 			listSessions.EndUpdate();
-			statusLabel.Text = sessions.Count.ToString() + " sessions";
+			statusLabel.Text = count.ToString() + " of " + sessions.Count.ToString() + " sessions";
 		}
 
 		private void listSessions_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -317,7 +411,63 @@ namespace LogViewPro
 
 		private void menuCopy_Click(object sender, System.EventArgs e)
 		{
-			Clipboard.SetImage(sessionView.CopyGraph(true));
+			if (displayMode == DisplayMode.ShowDailyStats)
+			{
+				Clipboard.SetImage(dailyStats.Copy());
+			}
+			else
+			{
+				Clipboard.SetImage(sessionView.CopyGraph(true));
+			}
+		}
+
+		private void menuViewSession_Click(object sender, System.EventArgs e)
+		{
+			SetDisplayMode(DisplayMode.ShowGraph);
+		}
+
+		private void menuViewDailyStats_Click(object sender, System.EventArgs e)
+		{
+			SetDisplayMode(DisplayMode.ShowDailyStats);
+		}
+
+		void SetDisplayMode(DisplayMode mode)
+		{
+			displayMode = mode;
+			sessionView.Visible = mode == DisplayMode.ShowGraph;
+			dailyStats.Visible = mode == DisplayMode.ShowDailyStats;
+			menuViewSession.Checked = sessionView.Visible;
+			menuViewDailyStats.Checked = dailyStats.Visible;
+		}
+
+		private void menuFilterIPRange_Click(object sender, System.EventArgs e)
+		{
+			IPSelectorForm form = new IPSelectorForm();
+			form.AnalyzerSessions = sessions;
+			form.Filter = filter;
+			form.KnownBots = applicationSettings.KnownBots;
+			form.Networks = applicationSettings.Networks;
+			form.Settings = settings;
+			form.ShowDialog(this);
+			if (form.FilterSet)
+			{
+				filter.IPAddressFrom = AddrConv.StringToUInt(form.IPAddressFrom);
+				filter.IPAddressTo = AddrConv.StringToUInt(form.IPAddressTo);
+				ApplyFilter();
+			}
+		}
+
+		private void menuFilterCountries_Click(object sender, System.EventArgs e)
+		{
+			CountrySelectorForm form = new CountrySelectorForm();
+			form.AnalyserSessions = sessions;
+			form.Countries = filter.Countries;
+			form.ShowDialog(this);
+			if (form.OkPressed)
+			{
+				filter.Countries = form.Countries;
+				ApplyFilter();
+			}
 		}
 
 		private void menuExit_Click(object sender, System.EventArgs e)
