@@ -70,5 +70,28 @@ namespace LogViewPro.Tests
             double[] perMinute = (double[])typeof(DailyStatsControl).GetField("sessions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chart);
             Assert.Equal(1, perMinute[600]);
         }
+
+        [Fact]
+        public void ImportedIPDatabaseGivesSessionsTheirCountries()
+        {
+            IPImporter importer = new IPImporter(TestLogs.Write("IPfrom,IPto,Country", "10.1.0.0,10.1.255.255,de", "192.168.0.0,192.168.255.255,ZZ", "11.0.0.0,11.3.255.255,US"));
+            string error = "not finished";
+            importer.Progress += (sender, e) => { };
+            importer.Finished += (sender, e) => error = e.Error;
+            importer.Run();
+            Assert.Null(error);
+
+            LogFileAnalyzer analyzer = new LogFileAnalyzer(TestLogs.Settings());
+            analyzer.IPIndex = MainForm.BuildIPIndex(importer.IPRanges);
+            analyzer.Open(TestLogs.Write(TestLogs.IISFields,
+                "2026-08-01 10:00:00 10.1.2.3 GET /index.aspx - 200 1000 15 Mozilla/5.0 -",
+                "2026-08-01 10:00:10 11.2.0.99 GET /index.aspx - 200 1000 15 Mozilla/5.0 -",
+                "2026-08-01 10:00:20 192.168.7.9 GET /index.aspx - 200 1000 15 Mozilla/5.0 -",
+                "2026-08-01 10:00:30 12.0.0.1 GET /index.aspx - 200 1000 15 Mozilla/5.0 -"));
+            while (!analyzer.Eof) analyzer.Read();
+            analyzer.Close();
+
+            Assert.Equal(new[] { "DE", "US", "ZZ", null }, analyzer.GetSessions().Cast<SessionInfo>().Select(si => si.Country));
+        }
     }
 }

@@ -38,6 +38,8 @@ namespace LogViewPro
 		private System.Windows.Forms.ToolStripMenuItem menuFilter;
 		private System.Windows.Forms.ToolStripMenuItem menuFilterIPRange;
 		private System.Windows.Forms.ToolStripMenuItem menuFilterCountries;
+		private System.Windows.Forms.ToolStripMenuItem menuTools;
+		private System.Windows.Forms.ToolStripMenuItem menuImportIPDatabase;
 		private System.Windows.Forms.ListView listSessions;
 		private System.Windows.Forms.ColumnHeader columnStart;
 		private System.Windows.Forms.ColumnHeader columnHost;
@@ -97,6 +99,8 @@ namespace LogViewPro
 			this.menuFilter = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuFilterIPRange = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuFilterCountries = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuTools = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuImportIPDatabase = new System.Windows.Forms.ToolStripMenuItem();
 			this.listSessions = new System.Windows.Forms.ListView();
 			this.columnStart = new System.Windows.Forms.ColumnHeader();
 			this.columnHost = new System.Windows.Forms.ColumnHeader();
@@ -114,7 +118,7 @@ namespace LogViewPro
 			// 
 			// menuStrip1
 			// 
-			this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile, this.menuEdit, this.menuView, this.menuFilter });
+			this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile, this.menuEdit, this.menuView, this.menuFilter, this.menuTools });
 			this.menuStrip1.Location = new System.Drawing.Point(0, 0);
 			this.menuStrip1.Name = "menuStrip1";
 			this.menuStrip1.Size = new System.Drawing.Size(1008, 24);
@@ -190,6 +194,18 @@ namespace LogViewPro
 			this.menuFilterCountries.Name = "menuFilterCountries";
 			this.menuFilterCountries.Text = "&Countries...";
 			this.menuFilterCountries.Click += new System.EventHandler(this.menuFilterCountries_Click);
+			// 
+			// menuTools
+			// 
+			this.menuTools.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuImportIPDatabase });
+			this.menuTools.Name = "menuTools";
+			this.menuTools.Text = "&Tools";
+			// 
+			// menuImportIPDatabase
+			// 
+			this.menuImportIPDatabase.Name = "menuImportIPDatabase";
+			this.menuImportIPDatabase.Text = "&Import IP Database...";
+			this.menuImportIPDatabase.Click += new System.EventHandler(this.menuImportIPDatabase_Click);
 			// 
 			// splitContainer1
 			// 
@@ -468,6 +484,35 @@ namespace LogViewPro
 				filter.Countries = form.Countries;
 				ApplyFilter();
 			}
+		}
+
+		private void menuImportIPDatabase_Click(object sender, System.EventArgs e)
+		{
+			IPImportForm form = new IPImportForm();
+			form.ShowDialog(this);
+			if (form.IPRanges != null)
+			{
+				ipIndex = BuildIPIndex(form.IPRanges);
+			}
+		}
+
+		/// <summary>
+		/// Indexes the ranges by their /16 block, as LogFileAnalyzer looks them up; a range that
+		/// spans several blocks goes under -1.
+		/// </summary>
+		internal static Dictionary<int, List<IPRange>> BuildIPIndex(List<IPRange> ranges)
+		{
+			Dictionary<int, List<IPRange>> index = new Dictionary<int, List<IPRange>>();
+			foreach (IPRange range in ranges)
+			{
+				int key = range.IPStart / Constants.BlockSize == range.IPEnd / Constants.BlockSize ? (int)(range.IPStart / Constants.BlockSize) : -1;
+				if (!index.ContainsKey(key))
+				{
+					index.Add(key, new List<IPRange>());
+				}
+				index[key].Add(range);
+			}
+			return index;
 		}
 
 		private void menuExit_Click(object sender, System.EventArgs e)
