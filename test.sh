@@ -13,4 +13,4 @@ fi
 dotnet build tests -c Release
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 MONO_IOMAP=all xvfb-run -a -s "-screen 0 1280x800x24" \
-  mono "$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Release/net48/LogViewPro.Tests.dll
+  mono "$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" tests/bin/Release/net48/LogViewPro.Tests.dll -noshadow

@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Serialization;
 using LogViewLib;
 using Xunit;
 
@@ -92,6 +94,57 @@ namespace LogViewPro.Tests
             analyzer.Close();
 
             Assert.Equal(new[] { "DE", "US", "ZZ", null }, analyzer.GetSessions().Cast<SessionInfo>().Select(si => si.Country));
+        }
+
+        [Fact]
+        public void ImportedConfigurationKeepsFlagsAndCopiesApplicationSettings()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            AnalyzerSettings written = TestLogs.Settings();
+            FlagDefinition shop = new FlagDefinition();
+            shop.Name = "Shop";
+            shop.Url = "/shop*|/cart*";
+            written.FlagDefinitions.Add(shop);
+            FlagDefinition order = new FlagDefinition();
+            order.Name = "Order";
+            order.Url = "regex:^/order/([0-9]+)$";
+            written.FlagDefinitions.Add(order);
+            string lvs = Path.Combine(folder, "Site.lvs");
+            using (StreamWriter writer = new StreamWriter(lvs)) new XmlSerializer(typeof(AnalyzerSettings)).Serialize(writer, written);
+            ApplicationSettings beside = new ApplicationSettings();
+            beside.SetDefaultValues();
+            beside.KnownBots = new[] { "ConfigBot*" };
+            using (StreamWriter writer = new StreamWriter(Path.Combine(folder, "ApplicationSettings.xml"))) new XmlSerializer(typeof(ApplicationSettings)).Serialize(writer, beside);
+            byte[] global = File.Exists(MainForm.ApplicationSettingsFile) ? File.ReadAllBytes(MainForm.ApplicationSettingsFile) : null;
+            try
+            {
+                AnalyzerSettings read = (AnalyzerSettings)MainForm.ReadXml(typeof(AnalyzerSettings), lvs);
+                new MainForm().ImportConfiguration(lvs, read, "Renamed", folder, true);
+
+                Assert.Equal(new[] { "/shop*", "/cart*" }, read.FlagDefinitions[0].UrlSegments);
+                Assert.Matches(read.FlagDefinitions[1].UrlRegex, "/order/42");
+                Assert.Equal("Renamed", read.Name);
+                Assert.Equal(new[] { "ConfigBot*" }, ((ApplicationSettings)MainForm.ReadXml(typeof(ApplicationSettings), MainForm.ApplicationSettingsFile)).KnownBots);
+            }
+            finally
+            {
+                if (global != null) File.WriteAllBytes(MainForm.ApplicationSettingsFile, global); else File.Delete(MainForm.ApplicationSettingsFile);
+            }
+        }
+
+        [Fact]
+        public void CopySamplesGivesTheLogAndAConfigurationPointingAtIt()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+
+            SampleSetup.CopySamples(folder);
+
+            AnalyzerSettings sample = (AnalyzerSettings)MainForm.ReadXml(typeof(AnalyzerSettings), Path.Combine(folder, "Sample Website.lvs"));
+            Assert.Equal(folder + @"\Samples", sample.Path);
+            Assert.Single(Directory.GetFiles(sample.Path, "*.log"));
+            Assert.NotEmpty(sample.FlagDefinitions);
         }
     }
 }

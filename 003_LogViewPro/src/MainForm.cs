@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
+using System.Xml.Serialization;
 using System.Windows.Forms;
 using LogViewLib;
 
@@ -22,6 +24,13 @@ namespace LogViewPro
 		FilterDefinition filter;
 		ApplicationSettings applicationSettings;
 		DisplayMode displayMode = DisplayMode.ShowGraph;
+		WindowSettings windowSettings;
+
+		/// <summary>
+		/// The program's data folder, where WindowSettings.xml and ApplicationSettings.xml are kept.
+		/// </summary>
+		internal static readonly string DataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "LogViewPro");
+		internal static readonly string ApplicationSettingsFile = Path.Combine(DataFolder, "ApplicationSettings.xml");
 
 		private System.Windows.Forms.MenuStrip menuStrip1;
 		private System.Windows.Forms.ToolStripMenuItem menuFile;
@@ -40,6 +49,10 @@ namespace LogViewPro
 		private System.Windows.Forms.ToolStripMenuItem menuFilterCountries;
 		private System.Windows.Forms.ToolStripMenuItem menuTools;
 		private System.Windows.Forms.ToolStripMenuItem menuImportIPDatabase;
+		private System.Windows.Forms.ToolStripMenuItem menuImportConfiguration;
+		private System.Windows.Forms.ToolStripMenuItem menuDisplaySettings;
+		private System.Windows.Forms.ToolStripMenuItem menuHelp;
+		private System.Windows.Forms.ToolStripMenuItem menuInstallSamples;
 		private System.Windows.Forms.ListView listSessions;
 		private System.Windows.Forms.ColumnHeader columnStart;
 		private System.Windows.Forms.ColumnHeader columnHost;
@@ -58,8 +71,91 @@ namespace LogViewPro
 			InitializeComponent();
 			settings = new AnalyzerSettings();
 			settings.SetDefaultValues();
-			applicationSettings = new ApplicationSettings();
-			applicationSettings.SetDefaultValues();
+			Directory.CreateDirectory(DataFolder);
+			if (File.Exists(ApplicationSettingsFile))
+			{
+				applicationSettings = (ApplicationSettings)ReadXml(typeof(ApplicationSettings), ApplicationSettingsFile);
+			}
+			else
+			{
+				applicationSettings = new ApplicationSettings();
+				applicationSettings.SetDefaultValues();
+			}
+			windowSettings = WindowSettings.Load();
+			StartPosition = FormStartPosition.Manual;
+			Bounds = new Rectangle(windowSettings.MainLeft, windowSettings.MainTop, windowSettings.MainWidth, windowSettings.MainHeight);
+			WindowState = windowSettings.WindowState;
+		}
+
+		private void MainForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
+		{
+			Rectangle bounds = WindowState == FormWindowState.Maximized ? RestoreBounds : Bounds;
+			windowSettings.WindowState = WindowState;
+			windowSettings.MainLeft = bounds.Left;
+			windowSettings.MainTop = bounds.Top;
+			windowSettings.MainWidth = bounds.Width;
+			windowSettings.MainHeight = bounds.Height;
+			windowSettings.Save();
+		}
+
+		internal static object ReadXml(Type type, string filename)
+		{
+			using (FileStream file = new FileStream(filename, FileMode.Open, FileAccess.Read))
+			{
+				return new XmlSerializer(type).Deserialize(file);
+			}
+		}
+
+		private void menuImportConfiguration_Click(object sender, System.EventArgs e)
+		{
+			OpenFileDialog dialog = new OpenFileDialog();
+			dialog.Filter = "Configurations (*.lvs)|*.lvs|All files (*.*)|*.*";
+			if (dialog.ShowDialog(this) != DialogResult.OK)
+			{
+				return;
+			}
+			AnalyzerSettings configuration = (AnalyzerSettings)ReadXml(typeof(AnalyzerSettings), dialog.FileName);
+			ImportConfigForm form = new ImportConfigForm();
+			form.ConfigName = configuration.Name;
+			form.ConfigPath = configuration.Path;
+			form.ShowDialog(this);
+			if (form.Ok)
+			{
+				ImportConfiguration(dialog.FileName, configuration, form.ConfigName, form.ConfigPath, form.CopyApplicationSettings);
+			}
+		}
+
+		/// <summary>
+		/// Makes the configuration the window's settings; with copyApplicationSettings the
+		/// ApplicationSettings.xml beside it replaces the global application settings.
+		/// </summary>
+		internal void ImportConfiguration(string filename, AnalyzerSettings configuration, string name, string path, bool copyApplicationSettings)
+		{
+			configuration.Name = name;
+			configuration.Path = path;
+			settings = configuration;
+			Text = "LogViewPro - " + settings.Name;
+			if (copyApplicationSettings)
+			{
+				applicationSettings = (ApplicationSettings)ReadXml(typeof(ApplicationSettings), Path.Combine(Path.GetDirectoryName(filename), "ApplicationSettings.xml"));
+				using (FileStream file = new FileStream(ApplicationSettingsFile, FileMode.Create, FileAccess.Write))
+				{
+					new XmlSerializer(typeof(ApplicationSettings)).Serialize(file, applicationSettings);
+				}
+			}
+		}
+
+		private void menuInstallSamples_Click(object sender, System.EventArgs e)
+		{
+			string target = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "LogViewPro");
+			Directory.CreateDirectory(target);
+			SampleSetup.CopySamples(target);
+			MessageBox.Show(this, "The samples have been installed in " + target + ".", "Install Samples", MessageBoxButtons.OK, MessageBoxIcon.Information);
+		}
+
+		private void menuDisplaySettings_Click(object sender, System.EventArgs e)
+		{
+			new DisplaySettingsForm().ShowDialog(this);
 		}
 
 		/// <summary>
@@ -101,6 +197,10 @@ namespace LogViewPro
 			this.menuFilterCountries = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuTools = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuImportIPDatabase = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuImportConfiguration = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuDisplaySettings = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuHelp = new System.Windows.Forms.ToolStripMenuItem();
+			this.menuInstallSamples = new System.Windows.Forms.ToolStripMenuItem();
 			this.listSessions = new System.Windows.Forms.ListView();
 			this.columnStart = new System.Windows.Forms.ColumnHeader();
 			this.columnHost = new System.Windows.Forms.ColumnHeader();
@@ -118,7 +218,7 @@ namespace LogViewPro
 			// 
 			// menuStrip1
 			// 
-			this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile, this.menuEdit, this.menuView, this.menuFilter, this.menuTools });
+			this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuFile, this.menuEdit, this.menuView, this.menuFilter, this.menuTools, this.menuHelp });
 			this.menuStrip1.Location = new System.Drawing.Point(0, 0);
 			this.menuStrip1.Name = "menuStrip1";
 			this.menuStrip1.Size = new System.Drawing.Size(1008, 24);
@@ -126,7 +226,7 @@ namespace LogViewPro
 			// 
 			// menuFile
 			// 
-			this.menuFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuOpenLogfile, this.menuExit });
+			this.menuFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuOpenLogfile, this.menuImportConfiguration, this.menuExit });
 			this.menuFile.Name = "menuFile";
 			this.menuFile.Text = "&File";
 			// 
@@ -136,6 +236,12 @@ namespace LogViewPro
 			this.menuOpenLogfile.ShortcutKeys = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.O;
 			this.menuOpenLogfile.Text = "&Open Logfile...";
 			this.menuOpenLogfile.Click += new System.EventHandler(this.menuOpenLogfile_Click);
+			// 
+			// menuImportConfiguration
+			// 
+			this.menuImportConfiguration.Name = "menuImportConfiguration";
+			this.menuImportConfiguration.Text = "&Import Configuration...";
+			this.menuImportConfiguration.Click += new System.EventHandler(this.menuImportConfiguration_Click);
 			// 
 			// menuExit
 			// 
@@ -158,7 +264,7 @@ namespace LogViewPro
 			// 
 			// menuView
 			// 
-			this.menuView.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuViewSession, this.menuViewDailyStats });
+			this.menuView.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuViewSession, this.menuViewDailyStats, this.menuDisplaySettings });
 			this.menuView.Name = "menuView";
 			this.menuView.Text = "&View";
 			// 
@@ -174,6 +280,12 @@ namespace LogViewPro
 			this.menuViewDailyStats.Name = "menuViewDailyStats";
 			this.menuViewDailyStats.Text = "&Daily Statistics";
 			this.menuViewDailyStats.Click += new System.EventHandler(this.menuViewDailyStats_Click);
+			// 
+			// menuDisplaySettings
+			// 
+			this.menuDisplaySettings.Name = "menuDisplaySettings";
+			this.menuDisplaySettings.Text = "Display Se&ttings...";
+			this.menuDisplaySettings.Click += new System.EventHandler(this.menuDisplaySettings_Click);
 			// 
 			// menuFilter
 			// 
@@ -206,6 +318,18 @@ namespace LogViewPro
 			this.menuImportIPDatabase.Name = "menuImportIPDatabase";
 			this.menuImportIPDatabase.Text = "&Import IP Database...";
 			this.menuImportIPDatabase.Click += new System.EventHandler(this.menuImportIPDatabase_Click);
+			// 
+			// menuHelp
+			// 
+			this.menuHelp.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { this.menuInstallSamples });
+			this.menuHelp.Name = "menuHelp";
+			this.menuHelp.Text = "&Help";
+			// 
+			// menuInstallSamples
+			// 
+			this.menuInstallSamples.Name = "menuInstallSamples";
+			this.menuInstallSamples.Text = "&Install Samples";
+			this.menuInstallSamples.Click += new System.EventHandler(this.menuInstallSamples_Click);
 			// 
 			// splitContainer1
 			// 
@@ -296,6 +420,7 @@ namespace LogViewPro
 			this.Name = "MainForm";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "LogViewPro";
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
 			this.menuStrip1.ResumeLayout(false);
 			this.splitContainer1.Panel1.ResumeLayout(false);
 			this.splitContainer1.Panel2.ResumeLayout(false);
@@ -312,6 +437,15 @@ namespace LogViewPro
 		{
 			OpenFileDialog dialog = new OpenFileDialog();
 			dialog.Filter = "Logfiles (*.log)|*.log|All files (*.*)|*.*";
+			if (Directory.Exists(settings.Path))
+			{
+				dialog.InitialDirectory = settings.Path;
+			}
+			else if (File.Exists(settings.Path))
+			{
+				dialog.InitialDirectory = Path.GetDirectoryName(settings.Path);
+				dialog.FileName = Path.GetFileName(settings.Path);
+			}
 			if (dialog.ShowDialog(this) == DialogResult.OK)
 			{
 				OpenLogfile(dialog.FileName);
