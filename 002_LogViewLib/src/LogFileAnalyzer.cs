@@ -810,7 +810,7 @@ namespace LogViewLib {
           if (filterDateEnabled && filterDate != new DateTime(request.Time.Year, request.Time.Month, request.Time.Day, 0, 0, 0, 0)) return;
           AnalyzeRequest(pos, request);
         }
-        else if (!line.StartsWith("\0")) {
+        else if (!line.StartsWith("\0", StringComparison.Ordinal)) {
           errors++;
         }
       }
@@ -828,7 +828,7 @@ namespace LogViewLib {
         // Fewer than five columns means a malformed line. NUL-filled lines are ignored, as in the
         // W3C path.
         if (cols.Length < 5) {
-          if (!line.StartsWith("\0")) errors++;
+          if (!line.StartsWith("\0", StringComparison.Ordinal)) errors++;
         }
         else {
           RequestInfo request = new RequestInfo();
