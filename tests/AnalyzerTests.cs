@@ -200,7 +200,7 @@ namespace LogViewPro.Tests
         public void MonitorModeMarksRequestsWithDisplayCodes()
         {
             AnalyzerSettings settings = TestLogs.Settings();
-            FlagDefinition shop = new FlagDefinition { Name = "Shop", Display = true, DisplayCode = "S" };
+            FlagDefinition shop = new FlagDefinition { Name = "Shop", Display = true, DisplayCode = "C" };
             shop.Url = "/shop*";
             FlagDefinition notFound = new FlagDefinition { Name = "Missing", Display = true, Status = "404" };
             settings.FlagDefinitions.Add(shop);
@@ -222,7 +222,7 @@ namespace LogViewPro.Tests
             }
             monitor.Close();
 
-            Assert.Equal(new[] { "S", "SM" }, flags);
+            Assert.Equal(new[] { "C", "CM" }, flags);
         }
 
         [Fact]
@@ -324,7 +324,7 @@ namespace LogViewPro.Tests
             PageInfo q = (PageInfo)analyzer.GetPages()["/q.aspx"];
             SuccessorInfo pq = (SuccessorInfo)p.Successors["/q.aspx"];
             Assert.Equal(1, pq.Count);
-            Assert.Equal(30.0, pq.TimeAverage);
+            Assert.Equal(new[] { 30.0, 1 }, new[] { pq.TimeAverage, pq.TimeCount });
             Assert.Equal(new[] { "/p.aspx" }, q.Successors.AllKeys);
             Assert.Equal(new[] { "/q.aspx" }, p.Predecessors.AllKeys);
             Assert.Equal(new[] { "www.example.com" }, p.ExternalReferers.AllKeys);

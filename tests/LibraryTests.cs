@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using LogViewLib;
 using Xunit;
@@ -112,10 +113,30 @@ namespace LogViewPro.Tests
         }
 
         [Fact]
+        public void PageComparerSortsByKeyAscendingAndCountsDescending()
+        {
+            PageInfo a = new PageInfo("a") { TotalCount = 1, EntryCount = 2, NewEntryCount = 3 };
+            PageInfo b = new PageInfo("b") { TotalCount = 3, EntryCount = 3, NewEntryCount = 1, StayCount = 3 };
+            PageInfo c = new PageInfo("c") { TotalCount = 2, EntryCount = 1, NewEntryCount = 2 };
+            Func<PageSort, string> sorted = sort =>
+            {
+                ArrayList pages = new ArrayList { b, c, a };
+                pages.Sort(new PageComparer(sort));
+                return string.Concat(pages.Cast<PageInfo>().Select(p => p.Key));
+            };
+
+            Assert.Equal(new[] { "abc", "bca", "bac", "acb", "cab" }, new[] { PageSort.Key, PageSort.TotalCount, PageSort.EntryCount, PageSort.NewEntryCount, PageSort.ExitCount }.Select(sorted));
+        }
+
+        [Fact]
         public void DnsResolverNamesAnAddressAndCachesIt()
         {
             Assert.Equal("localhost", new DnsResolver().Resolve("127.0.0.1", 10000));
-            Assert.Equal("localhost", new DnsResolver().Resolve("127.0.0.1", 0));
+            Dictionary<string, string> cache = (Dictionary<string, string>)typeof(DnsResolver).GetField("dnsCache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal("localhost", cache["127.0.0.1"]);
+            cache["127.0.0.1"] = "cached.example";
+            Assert.Equal("cached.example", new DnsResolver().Resolve("127.0.0.1", 10000));
+            cache.Remove("127.0.0.1");
         }
 
         [Fact]
