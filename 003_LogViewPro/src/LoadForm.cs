@@ -172,6 +172,7 @@ namespace LogViewPro
 			{
 				Cursor.Current = Cursors.Default;
 				MessageBox.Show(this, "Error: " + exc.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				finished = true;
 				Close();
 			}
 		}
