@@ -115,10 +115,7 @@ namespace LogViewPro.Tests
         {
             LogFileAnalyzer analyzer = new LogFileAnalyzer(settings);
             setup(analyzer);
-            analyzer.Open(TestLogs.Write(lines));
-            while (!analyzer.Eof) analyzer.Read();
-            analyzer.Close();
-            return analyzer;
+            return TestLogs.Read(analyzer, TestLogs.Write(lines));
         }
 
         [Fact]
@@ -131,10 +128,7 @@ namespace LogViewPro.Tests
                 "10.1.2.3 - frank [01/Aug/2026:10:00:00 +0200] \"GET /index.php?a=1 HTTP/1.1\" 200 2326 \"http://www.example.com/\" \"Mozilla/5.0 (X11)\"\n" +
                 "10.1.2.3 - frank [01/Aug/2026:10:00:02 +0200] \"GET /logo.png HTTP/1.1\" 200 - \"http://localhost/index.php\" \"Mozilla/5.0 (X11)\"\n" +
                 "10.1.2.9 - - [01/Aug/2026:10:00:05 +0200] \"GET /about.php HTTP/1.0\" 404 512\n");
-            LogFileAnalyzer analyzer = new LogFileAnalyzer(settings);
-            analyzer.Open(file);
-            while (!analyzer.Eof) analyzer.Read();
-            analyzer.Close();
+            LogFileAnalyzer analyzer = TestLogs.Read(new LogFileAnalyzer(settings), file);
 
             Sessions sessions = analyzer.GetSessions();
             Assert.Equal(2, sessions.Count);
@@ -206,10 +200,7 @@ namespace LogViewPro.Tests
             settings.FlagDefinitions.Add(shop);
             settings.FlagDefinitions.Add(notFound);
             string file = TestLogs.Write(TestLogs.IISFields, Line("10:00:00", "10.1.2.3", "/shop.aspx"), Line("10:00:01", "10.1.2.3", "/shop2.aspx", "-", "404"));
-            LogFileAnalyzer first = new LogFileAnalyzer(settings);
-            first.Open(file);
-            while (!first.Eof) first.Read();
-            first.Close();
+            LogFileAnalyzer first = TestLogs.Read(new LogFileAnalyzer(settings), file);
 
             LogFileAnalyzer monitor = new LogFileAnalyzer(settings);
             SessionInfo si = first.GetSessions()[0];

@@ -36,10 +36,7 @@ namespace LogViewPro.Tests
             AnalyzerSettings settings = TestLogs.Settings();
             settings.SavePositions = savePositions;
             string filename = TestLogs.Write(TestLogs.IISLog);
-            LogFileAnalyzer analyzer = new LogFileAnalyzer(settings);
-            analyzer.Open(filename);
-            while (!analyzer.Eof) analyzer.Read();
-            analyzer.Close();
+            LogFileAnalyzer analyzer = TestLogs.Read(new LogFileAnalyzer(settings), filename);
 
             ArrayList items = MainForm.ReplaySession(settings, null, filename, analyzer.GetSessions()[0], analyzer.GetFieldDefPositions(), analyzer.GetDateDefPositions());
 
@@ -85,13 +82,11 @@ namespace LogViewPro.Tests
 
             LogFileAnalyzer analyzer = new LogFileAnalyzer(TestLogs.Settings());
             analyzer.IPIndex = MainForm.BuildIPIndex(importer.IPRanges);
-            analyzer.Open(TestLogs.Write(TestLogs.IISFields,
+            TestLogs.Read(analyzer, TestLogs.Write(TestLogs.IISFields,
                 "2026-08-01 10:00:00 10.1.2.3 GET /index.aspx - 200 1000 15 Mozilla/5.0 -",
                 "2026-08-01 10:00:10 11.2.0.99 GET /index.aspx - 200 1000 15 Mozilla/5.0 -",
                 "2026-08-01 10:00:20 192.168.7.9 GET /index.aspx - 200 1000 15 Mozilla/5.0 -",
                 "2026-08-01 10:00:30 12.0.0.1 GET /index.aspx - 200 1000 15 Mozilla/5.0 -"));
-            while (!analyzer.Eof) analyzer.Read();
-            analyzer.Close();
 
             Assert.Equal(new[] { "DE", "US", "ZZ", null }, analyzer.GetSessions().Cast<SessionInfo>().Select(si => si.Country));
         }

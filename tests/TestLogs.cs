@@ -40,11 +40,18 @@ namespace LogViewPro.Tests
 
         public static Sessions Analyze(AnalyzerSettings settings, params string[] lines)
         {
-            LogFileAnalyzer analyzer = new LogFileAnalyzer(settings);
-            analyzer.Open(Write(lines));
+            return Read(new LogFileAnalyzer(settings), Write(lines)).GetSessions();
+        }
+
+        /// <summary>
+        /// Reads a whole log file, as a caller of the library does.
+        /// </summary>
+        public static LogFileAnalyzer Read(LogFileAnalyzer analyzer, string filename)
+        {
+            analyzer.Open(filename);
             while (!analyzer.Eof) analyzer.Read();
             analyzer.Close();
-            return analyzer.GetSessions();
+            return analyzer;
         }
     }
 }
