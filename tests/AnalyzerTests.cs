@@ -88,6 +88,21 @@ namespace LogViewPro.Tests
             Assert.Equal("/index.aspx", si.EntryScript);
         }
 
+        [Fact]
+        public void EachFieldsLineReplacesTheWholeLayout()
+        {
+            AnalyzerSettings settings = TestLogs.Settings();
+            settings.Format = LogFileFormat.IISAdvanced;
+            LogFileAnalyzer analyzer = TestLogs.Read(new LogFileAnalyzer(settings), TestLogs.Write(
+                "#Fields: date time c-ip cs-uri cs(User-Agent) ",
+                "2026-08-01 10:00:00 10.1.2.3 /index.aspx?a=1 Mozilla/5.0",
+                "#Fields: date time c-ip cs(User-Agent) cs-uri-stem",
+                "2026-08-01 10:00:04 10.1.2.4 Mozilla/5.0 /about.aspx"));
+
+            Assert.Equal(new[] { "/index.aspx?a=1", "/about.aspx" }, analyzer.GetSessions().Cast<SessionInfo>().Select(si => si.EntryScript));
+            Assert.Equal(0, analyzer.Errors);
+        }
+
         static void ParameterFlag(AnalyzerSettings settings, string name, string value)
         {
             FlagDefinition fd = new FlagDefinition();
@@ -155,6 +170,10 @@ namespace LogViewPro.Tests
                 "2026-08-01 10:00:09 10.1.2.3 GET /b.aspx - 200 Mozilla/5.0 ASP.NET_SessionId=aaa -");
             Assert.Equal(new[] { "aaa", "bbb" }, byCookie.Cast<SessionInfo>().Select(si => si.Key.Cookie));
             Assert.Equal(new[] { 2, 1 }, byCookie.Cast<SessionInfo>().Select(si => si.Hits));
+
+            Sessions byReferer = Analyze(s => s.LinkByReferer = true, TestLogs.IISFields,
+                Line("10:00:00", "10.1.2.3", "/a.aspx"), Line("10:00:20", "10.9.9.9", "/b.aspx", "-", "200", "https://www.example.com/a.aspx"));
+            Assert.Equal(new[] { 2 }, byReferer.Cast<SessionInfo>().Select(si => si.Hits));
         }
 
         [Fact]
@@ -179,7 +198,10 @@ namespace LogViewPro.Tests
             FlagDefinition segments = new FlagDefinition { Name = "Shop" };
             segments.Url = "/shop*|/cart*";
             FlagDefinition regex = new FlagDefinition { Name = "Order" };
+            regex.Url = "regex:^/order/([0-9]+$";
+            Assert.True(regex.RegexError);
             regex.Url = "regex:^/order/[0-9]+$";
+            Assert.False(regex.RegexError);
             FlagDefinition parameter = new FlagDefinition { Name = "Id", ParameterName = "id", ParameterValue = "7*" };
             Sessions sessions = Analyze(s => { s.FlagDefinitions.Add(segments); s.FlagDefinitions.Add(regex); s.FlagDefinitions.Add(parameter); },
                 TestLogs.IISFields,
@@ -304,6 +326,11 @@ namespace LogViewPro.Tests
             CounterSet[] hours = analyzer.GetHours();
             Assert.Equal(new[] { 4, 3 }, new[] { hours[10].TotalHits, hours[10].TotalPages });
             Assert.Equal(new[] { 3, 3 }, new[] { hours[11].TotalHits, hours[11].TotalPages });
+
+            LogFileAnalyzer both = Open(TestLogs.Settings(), a => { a.WebStatistics = true; a.AnalyzeStreams = true; }, PageFlow);
+            Assert.Equal(analyzer.GetPages().AllKeys, both.GetPages().AllKeys);
+            q = (PageInfo)both.GetPages()["/q.aspx"];
+            Assert.Equal(new[] { 3, 1, 0, 1, 1, 1 }, new[] { q.TotalCount, q.EntryCount, q.NewEntryCount, q.StayCount, q.SuccessorCount, q.Exits });
         }
 
         [Fact]

@@ -42,6 +42,15 @@ namespace LogViewPro.Tests
 
             Assert.Equal(new[] { TestLogs.IISLog[3], TestLogs.IISLog[4], TestLogs.IISLog[6] },
                 items.ToArray().Select(item => ((SessionViewItem)item).Request.OriginalLine));
+            if (savePositions)
+            {
+                // A one-request session gives its request on the first replay step.
+                LogFileAnalyzer monitor = new LogFileAnalyzer(settings);
+                monitor.OpenMonitor(filename, analyzer.GetSessions()[1], analyzer.GetFieldDefPositions(), analyzer.GetDateDefPositions());
+                monitor.MonitorRead();
+                Assert.Equal(TestLogs.IISLog[5], monitor.CurrentRequest.OriginalLine);
+                monitor.Close();
+            }
         }
 
         [Fact]

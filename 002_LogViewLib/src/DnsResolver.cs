@@ -32,12 +32,13 @@ namespace LogViewLib
             }
             else
             {
-                // Passed to the worker thread via fields, so one instance must not run two Resolve
-                // calls at once.
-                this.ip = ip;
-                this.name = ip;
+                // Passed to the worker thread via the fields of an instance of its own, so a
+                // lookup that outlives its timeout cannot overwrite the name of a later one.
+                DnsResolver lookup = new DnsResolver();
+                lookup.ip = ip;
+                lookup.name = ip;
 
-                Thread t = new Thread(Start);
+                Thread t = new Thread(lookup.Start);
                 t.Start();
                 // Waits at most timeout milliseconds; if the lookup is still running, the IP
                 // itself is returned and cached while the thread keeps going.
@@ -47,13 +48,13 @@ namespace LogViewLib
                 {
                     if (!dnsCache.ContainsKey(ip))
                     {
-                        dnsCache.Add(ip, this.name);
+                        dnsCache.Add(ip, lookup.name);
                     }
                 }
                 catch
                 {
                 }
-                return this.name;
+                return lookup.name;
             }
         }
 

@@ -96,6 +96,8 @@ namespace LogViewLib
                 }
             set
                 {
+                // A pattern of the other property that failed to compile stays an error.
+                RegexError = QueryStringRegexPattern != null && QueryStringRegex == null;
                 if ( value == null )
                     {
                     UrlSegments = new string[ 0 ];
@@ -115,6 +117,7 @@ namespace LogViewLib
                         }
                     catch
                         {
+                        UrlRegex = null;
                         RegexError = true;
                         }
                     }
@@ -143,6 +146,7 @@ namespace LogViewLib
                 }
             set
                 {
+                RegexError = UrlRegexPattern != null && UrlRegex == null;
                 if (value == null)
                     {
                     QueryStringSegments = new string[0];
@@ -162,6 +166,7 @@ namespace LogViewLib
                         }
                     catch
                         {
+                        QueryStringRegex = null;
                         RegexError = true;
                         }
                     }

@@ -33,6 +33,7 @@ namespace LogViewLib
         /// </summary>
         public void Run()
             {
+            StreamReader sr = null;
             try
                 {
                 IPRanges = new List<IPRange>();
@@ -40,7 +41,7 @@ namespace LogViewLib
                 TotalBytes = fileInfo.Length;
                 BytesRead = 0;
 
-                StreamReader sr = new StreamReader(Filename, Encoding.Default);
+                sr = new StreamReader(Filename, Encoding.Default);
 
                 string[] fields;
 
@@ -88,6 +89,8 @@ namespace LogViewLib
                 }
             catch (Exception ex)
                 {
+                if (sr != null)
+                    sr.Close();
                 IPRanges = null;
                 Finished(this, new IPImporterEventArgs
                     {

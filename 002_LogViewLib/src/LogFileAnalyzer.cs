@@ -407,10 +407,10 @@ namespace LogViewLib {
       // Each replay step reads one line, then advances to the next position saved for the session.
       Read();
       monitorIndex++;
-      // Past the last saved position nothing more is read. The caller sees the last request and
-      // stops.
-      if (monitorIndex >= monitorAnalyzingSession.Positions.Length) return;
       Read();
+      // Once the line at the last saved position is analyzed, nothing more is read. The caller
+      // sees the last request and stops.
+      if (monitorIndex >= monitorAnalyzingSession.Positions.Length) return;
       long pos2R = monitorAnalyzingSession.Positions[monitorIndex];
       long dlast = -1;
       // The positions are expected in ascending file order. This finds the last #Date directive
@@ -585,7 +585,7 @@ namespace LogViewLib {
       string[] cols = new string[currentStart];
       for (int i = 0; i < currentStart; i++) {
         // A column that starts with a quote is taken without its first and last character.
-        if (line[poss[i] + 1] == '"') {
+        if (poss[i] + 1 < pose[i] && line[poss[i] + 1] == '"') {
           if (bs[i]) {
             cols[i] = line.Substring(poss[i] + 2, pose[i] - poss[i] - 3).Replace("\"\"", "\"");
           }
@@ -1511,7 +1511,8 @@ namespace LogViewLib {
             hours[h].TotalPages++;
           }
         }
-        if (req.IsScript && (newStatus == 2 || req.Status == "304")) {
+        // With stream analysis on, the page was already named and counted above.
+        if (!analyzeStreams && req.IsScript && (newStatus == 2 || req.Status == "304")) {
           if (display_name == null) display_name = req.Url; else display_name = req.Url + "?" + display_name;
 
           // Page names and referer hosts are cut to 250 characters before being used as keys.
@@ -1707,6 +1708,7 @@ namespace LogViewLib {
       pos_c_ip = -1;
       pos_cs_username = -1;
       pos_cs_method = -1;
+      pos_cs_uri = -1;
       pos_cs_uri_stem = -1;
       pos_cs_uri_query = -1;
       pos_sc_status = -1;
@@ -1722,7 +1724,7 @@ namespace LogViewLib {
 
     bool Refers(string url, string referer) {
       if (referer.Length < 8) return false;
-      int epos = referer.IndexOf('/', 7);
+      int epos = referer.IndexOf('/', referer.StartsWith("https://") ? 8 : 7);
       if (epos >= 0) {
         if (string.Compare(referer, epos, url, 0, url.Length, true) == 0) return true;
         if (referer.EndsWith("/")) {

@@ -28,9 +28,12 @@ namespace LogViewLib
 
         public void Run()
         {
+            List<LogfileReader> readers = new List<LogfileReader>();
+            StreamWriter strw = null;
             try
             {
                 int lines = 0;
+                int written = 0;
                 int errors = 0;
 
                 foreach (string s in sourceFiles)
@@ -39,7 +42,6 @@ namespace LogViewLib
                     totalBytes += fi.Length;
                 }
 
-                List<LogfileReader> readers = new List<LogfileReader>();
                 foreach (string s in sourceFiles)
                 {
                     LogfileReader reader = new LogfileReader(s, advanced);
@@ -81,7 +83,7 @@ namespace LogViewLib
                         defaultDate = readers[i].DefaultDate;
                     }
                 }
-                StreamWriter strw = new StreamWriter(targetFile, false, Encoding.Default);
+                strw = new StreamWriter(targetFile, false, Encoding.Default);
                 strw.WriteLine("#Software: Telbera Logfile Merger");
                 strw.WriteLine("#Version: 1.0");
                 strw.WriteLine("#Date: {0:yyyy-MM-dd} 00:00:00", defaultDate);
@@ -143,6 +145,7 @@ namespace LogViewLib
                             }
                         }
                         strw.WriteLine();
+                        written++;
                     }
                     reader.ReadNext(ref errors);
 
@@ -172,7 +175,7 @@ namespace LogViewLib
                 }
                 else
                 {
-                    msg = "Merging complete. " + lines + " lines written, " + errors + " errors.";
+                    msg = "Merging complete. " + written + " lines written, " + errors + " errors.";
                 }
                 if (Finished != null)
                 {
@@ -184,6 +187,14 @@ namespace LogViewLib
             }
             catch (Exception exc)
             {
+                foreach (LogfileReader r in readers)
+                {
+                    r.Cancel();
+                }
+                if (strw != null)
+                {
+                    strw.Close();
+                }
                 ErrorMessage = exc.ToString();
                 if (Finished != null)
                 {

@@ -104,6 +104,11 @@ namespace LogViewLib
         public static bool Matches(string expression, string pattern)
         {
             int patLength = pattern.Length - 1;
+            // An empty pattern, such as one after a trailing '|', matches only an empty string.
+            if (patLength < 0)
+            {
+                return expression.Length == 0;
+            }
             if (pattern[0] == '*')
             {
                 // *sas   or   *sas*
