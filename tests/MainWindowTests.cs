@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using System.Xml.Serialization;
 using LogViewLib;
 using Xunit;
@@ -14,6 +15,8 @@ namespace LogViewPro.Tests
         [Fact]
         public void OpenLogfileLoadsSessionsWithPagesAndHits()
         {
+            // The loading thread must leave the dialog's controls to the thread that made them.
+            Control.CheckForIllegalCrossThreadCalls = true;
             LoadForm form = new LoadForm();
             form.Filename = TestLogs.Write(TestLogs.IISLog);
             form.Settings = TestLogs.Settings();
@@ -26,6 +29,13 @@ namespace LogViewPro.Tests
             Assert.Equal(3, first.Hits);
             Assert.Equal(1, form.LoadedSessions[1].Hits);
             Assert.Single(form.FieldDefPositions);
+
+            // Progress is shown every 1000 reads.
+            form = new LoadForm();
+            form.Filename = TestLogs.Write(TestLogs.IISLog.Concat(Enumerable.Repeat("2026-08-01 10:02:00 10.2.0.1 GET /index.aspx - 200 1000 15 Mozilla/5.0 -", 1000)).ToArray());
+            form.Settings = TestLogs.Settings();
+            form.ShowDialog();
+            Assert.Equal(1000, form.LoadedSessions[2].Hits);
         }
 
         [Theory]

@@ -199,9 +199,15 @@ namespace LogViewPro
             // The country-name column is not sortable.
             if (e.Column != 1)
             {
+                // GetSelected gives null for all checked as for none, so all checked is kept here.
+                bool all = this.listViewCountries.CheckedItems.Count == this.listViewCountries.Items.Count;
                 this.GetSelected();
                 this.DisplayCountryData(e.Column);
                 this.CheckSelected();
+                if (all)
+                {
+                    this.buttonAll_Click(sender, e);
+                }
             }
         }
 

@@ -307,6 +307,7 @@ namespace LogViewPro
 			Graphics g = Graphics.FromImage(bmp);
 			g.Clear(Color.White);
 			this.PaintGraph(g, bmp.Width, bmp.Height);
+			g.Dispose();
 			return bmp;
 		}
 
@@ -396,6 +397,7 @@ namespace LogViewPro
 					lastX = x;
 					lastY = y;
 				}
+				linePenTT.Dispose();
 			}
 
 			lastX = -1;
@@ -527,6 +529,11 @@ namespace LogViewPro
 			}
 
 			g.DrawRectangle(blackPen, 0, 0, width - 1, height - 1);
+
+			foreach (IDisposable tool in new IDisposable[] { brushS, brushOR, brushLine, linePen, pagesBrush, linePen3, asyncBrush, blackPen, font, textBrush })
+			{
+				tool.Dispose();
+			}
 		}
 
 		#region Component Designer generated code

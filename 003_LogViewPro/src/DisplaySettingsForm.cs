@@ -100,10 +100,11 @@ namespace LogViewPro
         #endregion
 
         /// <summary>
-        /// Ok sets no DialogResult and stores nothing; both handlers only close the form.
+        /// Ok returns DialogResult.OK and stores nothing; both handlers only close the form.
         /// </summary>
         private void buttonOk_Click(object sender, System.EventArgs e)
         {
+            this.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.Close();
         }
 

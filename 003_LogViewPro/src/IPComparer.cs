@@ -27,9 +27,10 @@ namespace LogViewPro
                     return (-a.Counter.CompareTo(b.Counter));
                 else if(sort == 5)
                 {
-                    // Operands are swapped so that higher counter-per-session ratios sort first.
-                    double A = (double)b.Counter/(double)b.Sessions;
-                    return A.CompareTo((double)a.Counter/(double)a.Sessions);
+                    // Operands are swapped so that higher counter-per-session ratios sort first. A
+                    // range with no sessions ranks as ratio 0, as in the page ratio below.
+                    double A = b.Sessions>0?(double)b.Counter/(double)b.Sessions:0;
+                    return A.CompareTo(a.Sessions>0?(double)a.Counter/(double)a.Sessions:0);
                 }
                 else if(sort == 6)
                 {

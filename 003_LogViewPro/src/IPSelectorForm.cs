@@ -97,7 +97,7 @@ namespace LogViewPro
 				    string.Format("{0:#0}%", info.Pages > 0 ? info.Counter / (double)info.Pages * 100 : 0)
 				}));
 				lines++;
-				if (lines>2000)
+				if (lines>=2000)
 				{
 					return;
 				}

@@ -142,7 +142,7 @@ namespace LogViewPro
 					// Reading at byte 50,000,000 of 200,000,000 shows 25.
 					if (ix%1000==0) 
 					{
-						progressBar1.Value = (int)(analyzer.LastPos*100/fileSize);
+						Invoke(new MethodInvoker(delegate { progressBar1.Value = (int)(analyzer.LastPos*100/fileSize); }));
 					}
 				}
 				analyzer.Close();
@@ -161,19 +161,19 @@ namespace LogViewPro
 					{
 						msg += "\r\n\r\n" + analyzer.ErrorsTime.ToString() + " lines out of order.";
 					}
-					MessageBox.Show(this, msg, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					Invoke(new MethodInvoker(delegate { MessageBox.Show(this, msg, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning); }));
 				}
 				// This must be set before Close, or FormClosing would block the close and turn it
 				// into a cancel.
 				finished = true;
-				Close();
+				Invoke(new MethodInvoker(Close));
 			}
 			catch(Exception exc)
 			{
 				Cursor.Current = Cursors.Default;
-				MessageBox.Show(this, "Error: " + exc.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				Invoke(new MethodInvoker(delegate { MessageBox.Show(this, "Error: " + exc.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error); }));
 				finished = true;
-				Close();
+				Invoke(new MethodInvoker(Close));
 			}
 		}
 

@@ -343,7 +343,7 @@ namespace LogViewPro
                         for (int j=Items.IndexOf(item.RefererItem)+1;j<i;j++)
                         {
                             SessionViewItem node=(SessionViewItem)Items[j];
-                            if (node.Type!=SessionViewItemType.Image && item.Type!=SessionViewItemType.AsyncRequest && node.ConnectorHeight>=item.RefererItem.ConnectorLevel)
+                            if (node.Type!=SessionViewItemType.Image && node.Type!=SessionViewItemType.AsyncRequest && node.ConnectorHeight>=item.RefererItem.ConnectorLevel)
                             {
                                 int level=node.ConnectorHeight+1;
                                 item.RefererItem.ConnectorLevel=level;
@@ -355,7 +355,7 @@ namespace LogViewPro
                     for (int j=Items.IndexOf(item.RefererItem);j<=i;j++)
                     {
                         SessionViewItem node=(SessionViewItem)Items[j];
-                        if (node.Type!=SessionViewItemType.Image && item.Type!=SessionViewItemType.AsyncRequest && node.ConnectorHeight<=item.RefererItem.ConnectorLevel)
+                        if (node.Type!=SessionViewItemType.Image && node.Type!=SessionViewItemType.AsyncRequest && node.ConnectorHeight<=item.RefererItem.ConnectorLevel)
                         {
                             node.ConnectorHeight=item.RefererItem.ConnectorLevel;
                         }
@@ -516,6 +516,7 @@ namespace LogViewPro
             Graphics g = Graphics.FromImage(bm);
             g.SmoothingMode=SmoothingMode.AntiAlias;
             PaintGraphToGraphics(g, clear, 0, 0, bm.Width, bm.Height);
+            g.Dispose();
             return bm;
         }
 
@@ -545,6 +546,7 @@ namespace LogViewPro
                 }
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 PaintGraphToGraphics(g, clear, this.x0, this.y0, this.screenBuffer.Width, this.screenBuffer.Height);
+                g.Dispose();
 
                 // Refresh repaints the panel at once, which copies the buffer.
                 panelContent.Refresh();
@@ -621,6 +623,7 @@ namespace LogViewPro
                         }
                 }
             }
+            textLinkPen.Dispose();
 
             // links first
             for (int i=0;i<Items.Count;i++)
@@ -804,6 +807,7 @@ namespace LogViewPro
                 b = new SolidBrush(Color.FromArgb(255, 168, 208, 255));
             Rectangle rectangle=new Rectangle(item.X,item.Y,item.Width,item.Height);
 			g.FillRectangle(b,rectangle);
+            b.Dispose();
             if (item.Request.Status == "000")
                 g.DrawRectangle(linkPen, rectangle);
             else
@@ -833,6 +837,7 @@ namespace LogViewPro
                 new Point(item.X+item.Width-1,item.Y+item.Height/2),
                 new Point(item.X+item.Width/2,item.Y+item.Height/2+item.Width/2)};
             g.FillPolygon(b, points);
+            b.Dispose();
             g.DrawPolygon(defaultPen,points);
 
             if (item.Request.Method!=null && item.Request.Method!=String.Empty && item.Request.Method!="-" && string.Compare(item.Request.Method, "GET", true) != 0)
@@ -865,6 +870,7 @@ namespace LogViewPro
                 b = new SolidBrush(Color.FromArgb(255, 168, 208, 255));
             Rectangle rectangle=new Rectangle(item.X,item.Y,item.Width,item.Height);
             g.FillRectangle(b, rectangle);
+            b.Dispose();
             g.DrawRectangle(defaultPen, rectangle);
             string text=GetItemName(item, 20, false);
             SizeF size=g.MeasureString(text,defaultFont);
@@ -896,6 +902,7 @@ namespace LogViewPro
 
             Rectangle rectangle=new Rectangle(item.X,item.Y,item.Width,item.Height);
 			g.FillEllipse(b,rectangle);
+            b.Dispose();
             g.DrawEllipse(defaultPen, rectangle);
             if (item.Request.DisplayFlag != null)
                 g.DrawString(item.Request.DisplayFlag, defaultFont, defaultBrush, item.X + item.Width / 2 - (int)(2 * ppp), item.Y + item.Height);
@@ -1043,7 +1050,10 @@ namespace LogViewPro
             panelContent.Height=this.Height-hScrollBar1.Height;
             if (panelContent.Width>10 && panelContent.Height>10)
             {
-                screenBuffer=new Bitmap(panelContent.Width, panelContent.Height, panelContent.CreateGraphics());
+                if (screenBuffer!=null)
+                    screenBuffer.Dispose();
+                using (Graphics panelGraphics=panelContent.CreateGraphics())
+                    screenBuffer=new Bitmap(panelContent.Width, panelContent.Height, panelGraphics);
                 PaintGraph(true);
             }
         }

@@ -72,9 +72,10 @@ namespace LogViewPro
             if (File.Exists(filePath))
             {
                 XmlSerializer xml = new XmlSerializer(typeof(WindowSettings));
-                FileStream file = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-                settings = (WindowSettings)xml.Deserialize(file);
-                file.Close();
+                using (FileStream file = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                {
+                    settings = (WindowSettings)xml.Deserialize(file);
+                }
             }
             else
             {
@@ -110,11 +111,12 @@ namespace LogViewPro
             {
                 // FileMode.Create truncates an existing file. The LogViewPro folder must already
                 // exist, or this throws and the catch drops the save.
-                FileStream file = new FileStream(System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) 
-                    + "\\LogViewPro\\WindowSettings.xml", System.IO.FileMode.Create, System.IO.FileAccess.Write);
-                XmlSerializer xml = new XmlSerializer(typeof(WindowSettings));
-                xml.Serialize(file, this);
-                file.Close();
+                using (FileStream file = new FileStream(System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) 
+                    + "\\LogViewPro\\WindowSettings.xml", System.IO.FileMode.Create, System.IO.FileAccess.Write))
+                {
+                    XmlSerializer xml = new XmlSerializer(typeof(WindowSettings));
+                    xml.Serialize(file, this);
+                }
             }
             catch
             {}
