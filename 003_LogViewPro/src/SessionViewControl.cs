@@ -1068,7 +1068,10 @@ namespace LogViewPro
         {
             Graphics graph;
             graph=panelContent.CreateGraphics();
-            SizeF size = graph.MeasureString("X", new Font("Arial", 6.5f));
+            Font measureFont=new Font("Arial", 6.5f);
+            SizeF size = graph.MeasureString("X", measureFont);
+            measureFont.Dispose();
+            graph.Dispose();
             this.StartXOffset=(int)(size.Height*27);
             this.StartYOffset=(int)(size.Height*17);
             this.AsyncYOffset=(int)(size.Height*2.7);
