@@ -116,9 +116,10 @@ namespace LogViewPro
 			finished = false;
 			Cursor.Current = Cursors.WaitCursor;
 			// Reading runs off the UI thread so the Cancel button and closing still get handled
-			// during the load.
+			// during the load. It starts from the message loop, once the handle is complete, so its
+			// Invoke calls run on the UI thread.
 			System.Threading.Thread analyzerThread = new System.Threading.Thread(new System.Threading.ThreadStart(AnalyzerThreadStart));
-			analyzerThread.Start();
+			BeginInvoke(new MethodInvoker(analyzerThread.Start));
 		}
 
 		private void AnalyzerThreadStart()
