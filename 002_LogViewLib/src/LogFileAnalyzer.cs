@@ -1395,7 +1395,7 @@ namespace LogViewLib {
         // Each path advances by at most one checkpoint per request, and only in order. A finished
         // path (index equal to the checkpoint count) is never checked again.
         if (si.Paths[i] < pd.Checkpoints.Count) {
-          FlagDefinition fd = (FlagDefinition)pd.Checkpoints[si.Paths[i]];
+          FlagDefinition fd = pd.Checkpoints[si.Paths[i]];
           if (!fd.Script || req.IsScript) {
             if (fd.UrlSegments.Length > 0 && req.Url != null) {
               if (!StringFunctions.MatchesSegments(req.Url, fd.UrlSegments)) continue;

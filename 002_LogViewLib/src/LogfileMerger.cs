@@ -159,7 +159,7 @@ namespace LogViewLib
                             {
                                 cur += r.BytesRead;
                             }
-                            double perc = (double)cur / (double)totalBytes * 100;
+                            double perc = (double)cur / totalBytes * 100;
                             Progress(this, new MergeEventArgs()
                             {
                                 Progress = (int)perc

@@ -29,14 +29,14 @@ namespace LogViewPro
                 {
                     // Operands are swapped so that higher counter-per-session ratios sort first. A
                     // range with no sessions ranks as ratio 0, as in the page ratio below.
-                    double A = b.Sessions>0?(double)b.Counter/(double)b.Sessions:0;
-                    return A.CompareTo(a.Sessions>0?(double)a.Counter/(double)a.Sessions:0);
+                    double A = b.Sessions>0?(double)b.Counter/b.Sessions:0;
+                    return A.CompareTo(a.Sessions>0?(double)a.Counter/a.Sessions:0);
                 }
                 else if(sort == 6)
                 {
                     // A range with no pages ranks as ratio 0 instead of dividing by zero.
-                    double A = b.Pages>0?(double)b.Counter/(double)b.Pages:0;
-                    return A.CompareTo(a.Pages>0?(double)a.Counter/(double)a.Pages:0);
+                    double A = b.Pages>0?(double)b.Counter/b.Pages:0;
+                    return A.CompareTo(a.Pages>0?(double)a.Counter/a.Pages:0);
                 }
             }
             // Any other sort value, or any non-IPInfo argument, counts as equal, so the order is
