@@ -1739,7 +1739,7 @@ namespace LogViewLib {
 
     string GetCountry(uint ip) {
       if (IPIndex != null) {
-        int key = (int)(ip / 65536);
+        int key = (int)(ip / Constants.BlockSize);
         if (IPIndex.ContainsKey(key)) {
           IPRange[] iprs = IPIndex[key].ToArray();
           for (int i = 0; i < iprs.Length; i++) {

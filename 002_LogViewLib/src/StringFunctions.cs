@@ -167,11 +167,11 @@ namespace LogViewLib
             {
                 return true;
             }
-            if (c1 >= 'a' && c1 - 32 == c2)
+            if (c1 >= 'a' && c1 - CaseOffset == c2)
             {
                 return true;
             }
-            if (c2 >= 'a' && c1 == c2 - 32)
+            if (c2 >= 'a' && c1 == c2 - CaseOffset)
             {
                 return true;
             }
