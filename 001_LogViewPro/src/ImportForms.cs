@@ -187,7 +187,7 @@ namespace LogViewPro
         private Button buttonImport;
         private Button buttonCancel;
         private Label label2;
-        private Button button1;
+        private Button buttonHelp;
 
         public IPImportForm()
         {
@@ -239,7 +239,7 @@ namespace LogViewPro
             toolStripProgressBar1.Value = e.Progress;
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonImport_Click(object sender, EventArgs e)
         {
             if (!running)
             {
@@ -272,7 +272,7 @@ namespace LogViewPro
             Close();
         }
 
-        private void button1_Click_1(object sender, EventArgs e)
+        private void buttonHelp_Click(object sender, EventArgs e)
         {
             Help.ShowHelp(this, "LogViewProHelp.chm", "Tools.htm");
         }
@@ -309,7 +309,7 @@ namespace LogViewPro
             buttonImport = new Button();
             buttonCancel = new Button();
             label2 = new Label();
-            button1 = new Button();
+            buttonHelp = new Button();
             statusStrip1.SuspendLayout();
             SuspendLayout();
             // statusStrip1
@@ -350,7 +350,7 @@ namespace LogViewPro
             buttonImport.TabIndex = 4;
             buttonImport.Text = "Import";
             buttonImport.UseVisualStyleBackColor = true;
-            buttonImport.Click += new EventHandler(button1_Click);
+            buttonImport.Click += new EventHandler(buttonImport_Click);
             // buttonCancel
             buttonCancel.Location = new Point(122, 112);
             buttonCancel.Name = "buttonCancel";
@@ -366,19 +366,19 @@ namespace LogViewPro
             label2.Size = new Size(276, 52);
             label2.TabIndex = 6;
             label2.Text = "Import a CSV file containing IP-Ranges with their country.\r\n\r\nColumns:  IPfrom, IPto, Country (ISO)\r\n\r\n";
-            // button1
-            button1.Location = new Point(225, 112);
-            button1.Name = "button1";
-            button1.Size = new Size(97, 31);
-            button1.TabIndex = 7;
-            button1.Text = "Help";
-            button1.UseVisualStyleBackColor = true;
-            button1.Click += new EventHandler(button1_Click_1);
+            // buttonHelp
+            buttonHelp.Location = new Point(225, 112);
+            buttonHelp.Name = "buttonHelp";
+            buttonHelp.Size = new Size(97, 31);
+            buttonHelp.TabIndex = 7;
+            buttonHelp.Text = "Help";
+            buttonHelp.UseVisualStyleBackColor = true;
+            buttonHelp.Click += new EventHandler(buttonHelp_Click);
             // IPImportForm
             AutoScaleDimensions = new SizeF(6F, 13F);
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new Size(334, 180);
-            Controls.Add(button1);
+            Controls.Add(buttonHelp);
             Controls.Add(label2);
             Controls.Add(buttonCancel);
             Controls.Add(buttonImport);

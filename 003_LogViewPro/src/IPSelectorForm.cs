@@ -356,7 +356,7 @@ namespace LogViewPro
             this.checkBoxCurrent.TabIndex = 10;
             this.checkBoxCurrent.Text = "Current Filter";
             this.checkBoxCurrent.UseVisualStyleBackColor = true;
-            this.checkBoxCurrent.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            this.checkBoxCurrent.CheckedChanged += new System.EventHandler(this.checkBoxCurrent_CheckedChanged);
             // 
             // label1
             // 
@@ -565,7 +565,7 @@ namespace LogViewPro
 			Help.ShowHelp(this, "LogViewProHelp.chm", "IPRange.htm");
 		}
 
-		private void checkBox1_CheckedChanged(object sender, System.EventArgs e)
+		private void checkBoxCurrent_CheckedChanged(object sender, System.EventArgs e)
 		{
 			currentFilter = checkBoxCurrent.Checked;
 			FillIPList();
